@@ -1,0 +1,9 @@
+namespace Autodesk.SubassemblyComposer.CivilRuntime
+{
+    internal enum SACRuntimeFilesStatus
+    {
+        Available,
+        NotFound,
+        OutDated
+    }
+}
