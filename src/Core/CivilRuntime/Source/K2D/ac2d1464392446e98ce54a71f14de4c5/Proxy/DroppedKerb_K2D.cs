@@ -71,9 +71,15 @@ namespace Autodesk.SubassemblyComposer.CivilRuntime
 
             if (_SACRuntimeFilesStatus == SACRuntimeFilesStatus.NotFound)
             {
+                _recordErrorMethod.Invoke(_corridorState, new object[] {
+                    _corridorError_None, _corridorErrorLevel_Severe,
+                    "Subassembly.CivilRuntime.dll is not found.", "DroppedKerb_K2D", true });
             }
             else if (_SACRuntimeFilesStatus == SACRuntimeFilesStatus.OutDated)
             {
+                _recordErrorMethod.Invoke(_corridorState, new object[] {
+                    _corridorError_None, _corridorErrorLevel_Severe,
+                    "Subassembly.CivilRuntime.dll is out of date.", "DroppedKerb_K2D", true });
             }
         }
 
