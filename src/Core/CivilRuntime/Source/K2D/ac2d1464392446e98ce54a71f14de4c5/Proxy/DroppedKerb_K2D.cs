@@ -28,9 +28,9 @@ namespace Autodesk.SubassemblyComposer.CivilRuntime
                 // We should not load mismatch version of Subassembly.CivilRuntime.dll
                 var subassemblyRuntimeAssemblyVersion = subassemblyRuntimeAssembly.GetName().Version;
                 var loadedFirstTwoDigitVersion = new Version(subassemblyRuntimeAssemblyVersion.Major, subassemblyRuntimeAssemblyVersion.Minor);
-                var runtimeFirstTwoDigitVersion = Assembly.GetExecutingAssembly().GetName().Version;
-                var runtimeFirstTwoDigitVersion2 = new Version(runtimeFirstTwoDigitVersion.Major, runtimeFirstTwoDigitVersion.Minor);
-                if (loadedFirstTwoDigitVersion >= runtimeFirstTwoDigitVersion2)
+                var proxyAssemblyVersion = Assembly.GetExecutingAssembly().GetName().Version;
+                var runtimeFirstTwoDigitVersion = new Version(proxyAssemblyVersion.Major, proxyAssemblyVersion.Minor);
+                if (loadedFirstTwoDigitVersion >= runtimeFirstTwoDigitVersion)
                 {
                     // Prepare SubassemblyProxy and methods to calls
                     var subassemblyProxyType = subassemblyRuntimeAssembly.GetType(
