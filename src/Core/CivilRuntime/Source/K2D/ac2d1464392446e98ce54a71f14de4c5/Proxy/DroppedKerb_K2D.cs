@@ -60,8 +60,7 @@ namespace Autodesk.SubassemblyComposer.CivilRuntime
         {
             // Return the sac file path
             var assemblyPath = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            var sacFile = System.IO.Path.Combine(assemblyPath, "ac2d1464392446e98ce54a71f14de4c5.xaml");
-            return sacFile;
+            return System.IO.Path.Combine(assemblyPath, "ac2d1464392446e98ce54a71f14de4c5.xaml");
         }
 
         private static void ReportError()
