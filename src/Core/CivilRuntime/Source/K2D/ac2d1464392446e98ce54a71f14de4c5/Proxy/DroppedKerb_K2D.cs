@@ -112,11 +112,11 @@ namespace Autodesk.SubassemblyComposer.CivilRuntime
                 // Initlaize CorridorErrorLevel
                 var corridorErrorType = aeccDbMgdAssembly.GetType("Autodesk.Civil.Runtime.CorridorError");
                 var noneField = corridorErrorType.GetField("None");
-                _corridorError_None = (int)noneField.GetValue(corridorErrorType);
+                _corridorError_None = (int)noneField.GetValue(null);
 
                 var corridorErrorLevelType = aeccDbMgdAssembly.GetType("Autodesk.Civil.Runtime.CorridorErrorLevel");
                 var severeField = corridorErrorLevelType.GetField("Severe");
-                _corridorErrorLevel_Severe = (int)severeField.GetValue(corridorErrorLevelType);
+                _corridorErrorLevel_Severe = (int)severeField.GetValue(null);
             }
             else
             {
