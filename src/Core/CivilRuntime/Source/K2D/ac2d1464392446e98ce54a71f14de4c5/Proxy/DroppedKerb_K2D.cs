@@ -109,7 +109,7 @@ namespace Autodesk.SubassemblyComposer.CivilRuntime
                 // CorridorState.RecordError(...)
                 _recordErrorMethod = _corridorState.GetType().GetMethod("RecordError");
 
-                // Initlaize CorridorErrorLevel
+                // Initialize CorridorError and CorridorErrorLevel
                 var corridorErrorType = aeccDbMgdAssembly.GetType("Autodesk.Civil.Runtime.CorridorError");
                 var noneField = corridorErrorType.GetField("None");
                 _corridorError_None = (int)noneField.GetValue(null);
