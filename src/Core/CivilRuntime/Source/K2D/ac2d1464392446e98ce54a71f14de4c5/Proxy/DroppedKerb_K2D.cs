@@ -18,7 +18,7 @@ namespace Autodesk.SubassemblyComposer.CivilRuntime
             _recordErrorMethod = null;
 
             // Load Subassembly.CivilRuntime.dll
-            var loadPath = System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
+            var loadPath = System.IO.Path.GetDirectoryName(Application.ExecutablePath);
             var runtimePath = System.IO.Path.Combine(loadPath,
                 "Subassembly.CivilRuntime.dll");
             if (System.IO.File.Exists(runtimePath))
